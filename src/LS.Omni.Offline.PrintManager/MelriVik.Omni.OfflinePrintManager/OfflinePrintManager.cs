@@ -90,9 +90,6 @@ namespace MelriVik.Omni.OfflinePrintManager
                     this.ReOrderXmlLines(doc, "Ticket");
                 }
 
-                var id = GetAttributeValue(doc.Element("MPOSPrint"), "id","");
-                var language = GetAttributeValue(doc.Element("MPOSPrint"), "language", "");
-
                 var lineWidth = GetAttributeValue(doc.Element("MPOSPrint"), "linewidth", "");
                 if (!String.IsNullOrEmpty(lineWidth) && Regex.IsMatch(lineWidth, @"\d"))
                     this.colWidth = Convert.ToInt32(lineWidth);
@@ -168,9 +165,8 @@ namespace MelriVik.Omni.OfflinePrintManager
                     printLines.Add(opl);
                 }
              }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string e = ex.Message;
                 throw;
             }
 
