@@ -297,7 +297,7 @@ namespace MelriVik.Omni.OfflinePrintManager
 
         private void ReOrderXmlLines(XDocument doc, string xmlDataNode = "Ticket")
         {
-            XElement[] sortedEles = doc.Element("MPOSPrint").Element(xmlDataNode).Element("lines").Elements("line").OrderBy(xtab => (int)xtab.Attribute("no")).ToArray();
+            XElement[] sortedEles = doc.Element("MPOSPrint").Element(xmlDataNode).Element("lines").Elements("line").OrderBy(line => (int)line.Attribute("no")).ToArray();
             doc.Element("MPOSPrint").Element(xmlDataNode).Element("lines").RemoveAll();
             foreach (XElement el in sortedEles)
                 doc.Element("MPOSPrint").Element(xmlDataNode).Element("lines").Add(el);
